@@ -11,7 +11,9 @@ namespace Field_Time
             Application.SetCompatibleTextRenderingDefault(false);
             // SystemAware scales once by the primary monitor's DPI and does not rescale per
             // monitor.
+#if NET
             Application.SetHighDpiMode(HighDpiMode.SystemAware);
+#endif
         }
     }
 }

@@ -3,13 +3,13 @@ namespace Field_Time
     /// <summary>
     /// A geographic point held as latitude and longitude in degrees.
     /// </summary>
-    internal class Coordinate
+    internal class GeographicCoordinate
     {
         public double Latitude { get; set; }
         public double Longitude { get; set; }
 
-        public Coordinate() { }
-        public Coordinate(double lat, double lng)
+        public GeographicCoordinate() { }
+        public GeographicCoordinate(double lat, double lng)
         {
             Latitude = lat;
             Longitude = lng;
@@ -19,7 +19,7 @@ namespace Field_Time
     /// <summary>
     /// A boundary point that can be flagged as part of the field's headland.
     /// </summary>
-    internal class FieldCoordinate : Coordinate
+    internal class FieldCoordinate : GeographicCoordinate
     {
         public bool IsHeadlandCoordinate { get; set; }
 

@@ -2,10 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using NetTopologySuite.Geometries;
+using Point = NetTopologySuite.Geometries.Point;
 using NetTopologySuite.Operation.Buffer;
 using ProjNet.CoordinateSystems;
-using GeoAPI.CoordinateSystems;
-using GeoAPI.CoordinateSystems.Transformations;
 using ProjNet.CoordinateSystems.Transformations;
 
 namespace Field_Time
@@ -219,9 +218,9 @@ namespace Field_Time
 
             Polygon polygon = new Polygon(new LinearRing(coordinates.ToArray()));
             // Define coordinate systems (WGS84 -> UTM with correct zone)
-            IGeographicCoordinateSystem wgs84 = GeographicCoordinateSystem.WGS84;
+            GeographicCoordinateSystem wgs84 = GeographicCoordinateSystem.WGS84;
             // 'true' selects the northern hemisphere UTM zone
-            IProjectedCoordinateSystem utm = ProjectedCoordinateSystem.WGS84_UTM(GetUtmZone(field.FieldBoundary[0].Longitude), true);
+            ProjectedCoordinateSystem utm = ProjectedCoordinateSystem.WGS84_UTM(GetUtmZone(field.FieldBoundary[0].Longitude), true);
             ICoordinateTransformation transformation = new CoordinateTransformationFactory().CreateFromCoordinateSystems(wgs84, utm);
 
             // Convert polygon coordinates to UTM (meters)
