@@ -299,8 +299,12 @@ namespace Field_Time
             if (e.RowIndex >= 0 && e.ColumnIndex >= 0)
             {
                 // Committing the edit right away pushes the value into the bound settings object
-                // as soon as the cell changes. Header cells (index -1) are ignored.
+                // as soon as the cell changes. Header cells (index -1) are ignored. The handler is
+                // detached meanwhile, since a grid without a re-entry guard (Mono's) raises this
+                // event again from inside EndEdit.
+                dataGridView.CellValueChanged -= DataGridView_CellValueChanged;
                 dataGridView.EndEdit();
+                dataGridView.CellValueChanged += DataGridView_CellValueChanged;
             }
         }
 
