@@ -300,6 +300,8 @@ namespace Field_Time
         /// </summary>
         private void estimateButton_Click(object sender, EventArgs e)
         {
+            // Each estimate simulates from the start, so the pairs begin with no acres worked.
+            timeManager.OperatorImplementPairs = timeManager.OperatorImplementPairs.Select(p => new OperatorImplementPair(p.Operator, p.Implement)).ToList();
             timeManager.InitializeImplementSettings();
             string estimate = timeManager.EstimateCompletionTimeHours(startDateTimePicker.Value, (double)workDayHoursNumericUpDown.Value);
             estimateTextBox.Text = estimate.Replace("\n", Environment.NewLine);

@@ -289,8 +289,9 @@ namespace Field_Time
                     double initialTimeHour = turnAroundTime_Hours;
                     // Each step works at the combined rate of pairs not on break, either until the
                     // next break event or until the field is done. With everyone on break the rate
-                    // is zero, and the clock just jumps to the next event.
-                    while (acresCompleted < field.Acres)
+                    // is zero, and the clock just jumps to the next event. With no pairs nothing can
+                    // work the field, so the summary's failure on the empty pair list ends it.
+                    while (acresCompleted < field.Acres && OperatorImplementPairs.Count > 0)
                     {
                         double nextEventTimeHours = eventQueue.Count > 0 ? eventQueue.Peek().TimeHour : double.MaxValue;
                         double totalWorkRateForAllocatedWorkers_AcresPerHour = activeWorkers.Sum(w => w.WorkRateAcresPerHour);
