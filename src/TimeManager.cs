@@ -476,7 +476,7 @@ namespace Field_Time
 
                     // Break duration is the time taken to dump the grain
                     breakDurationHour = (settings.TimeToDriveToTruckSeconds / SECONDS_PER_MINUTE +
-                        combine.TankCapacityBushels / combine.DumpRateBushelsPerMinute) / MINUTES_PER_HOUR;
+                        (double)combine.TankCapacityBushels / combine.DumpRateBushelsPerMinute) / MINUTES_PER_HOUR;
                     breakDurationHour = breakDurationHour * (1 + percentIncreaseFromOperatorEfficiency);
                     breakIntervalHour = acresUntilFull / workRateIncludingOperator_AcresPerHour + breakDurationHour;
                 }

@@ -207,6 +207,33 @@ namespace Field_Time.Tests
         }
 
         [Fact]
+        public void ACombineThatStopsToDumpBreaksForTheDriveAndTheWholeTank()
+        {
+            TestApp.Reset();
+            var dataManager = new DataManager();
+            dataManager.Fields.Add(TestApp.Square("North"));
+            var combine = new Combine { Name = "Harvester" };
+            dataManager.Implements.Add(combine);
+            var settings = new CombineSettings { StopToDump = true };
+            settings.SetImplement(combine);
+            var bob = new Operator { Name = "Bob" };
+            bob.ImplementSettings.Add(combine, settings);
+            dataManager.Operators.Add(bob);
+            dataManager.SaveAll();
+            using (var form = Open())
+            {
+                ClickField(form, "North");
+                TestApp.ClickButton(form, "addPairButton");
+                TestApp.ClickButton(form, "estimateButton");
+
+                double efficiencyIncrease = (1 - settings.EfficiencyFactor) / settings.EfficiencyFactor;
+                double minutes = settings.TimeToDriveToTruckSeconds / 60 + (double)combine.TankCapacityBushels / combine.DumpRateBushelsPerMinute;
+                Assert.Equal(minutes / 60 * (1 + efficiencyIncrease), Estimate(form).OperatorImplementPairs.Single().BreakDurationHour, 9);
+                Assert.Contains("Time Spent Dumping:", TestApp.Find<TextBox>(form, "estimateTextBox").Text);
+            }
+        }
+
+        [Fact]
         public void AnEstimateWithoutAPairShowsTheEmptyResult()
         {
             TestApp.Reset();
