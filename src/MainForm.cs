@@ -186,17 +186,11 @@ namespace Field_Time
         }
 
         /// <summary>
-        /// The operator form edits a copy of the operator list's bindings, so the lists here are
-        /// refreshed whenever a management form closes.
+        /// The pairs list shows names, which the form may have changed.
         /// </summary>
         private void ShowManagementForm(Form form)
         {
-            form.FormClosed += (sender, e) =>
-            {
-                dataManager.Operators.ResetBindings();
-                dataManager.Implements.ResetBindings();
-                RefreshPairs();
-            };
+            form.FormClosed += (sender, e) => RefreshPairs();
             form.Show(this);
         }
 
@@ -439,7 +433,7 @@ namespace Field_Time
             sidePanel.Controls.Add(estimateTextBox);
             sidePanel.Dock = DockStyle.Right;
             sidePanel.Name = "sidePanel";
-            sidePanel.Size = new Size(400, 836);
+            sidePanel.Size = new Size(460, 836);
             sidePanel.TabIndex = 2;
             // 
             // pairsLabel
@@ -455,23 +449,23 @@ namespace Field_Time
             operatorComboBox.DropDownStyle = ComboBoxStyle.DropDownList;
             operatorComboBox.Location = new Point(10, 35);
             operatorComboBox.Name = "operatorComboBox";
-            operatorComboBox.Size = new Size(185, 24);
+            operatorComboBox.Size = new Size(215, 24);
             operatorComboBox.TabIndex = 0;
             // 
             // implementComboBox
             // 
             implementComboBox.DisplayMember = "Name";
             implementComboBox.DropDownStyle = ComboBoxStyle.DropDownList;
-            implementComboBox.Location = new Point(205, 35);
+            implementComboBox.Location = new Point(235, 35);
             implementComboBox.Name = "implementComboBox";
-            implementComboBox.Size = new Size(185, 24);
+            implementComboBox.Size = new Size(215, 24);
             implementComboBox.TabIndex = 1;
             // 
             // addPairButton
             // 
             addPairButton.Location = new Point(10, 68);
             addPairButton.Name = "addPairButton";
-            addPairButton.Size = new Size(185, 30);
+            addPairButton.Size = new Size(215, 30);
             addPairButton.TabIndex = 2;
             addPairButton.Text = "Add Pair";
             addPairButton.UseVisualStyleBackColor = true;
@@ -479,9 +473,9 @@ namespace Field_Time
             // 
             // removePairButton
             // 
-            removePairButton.Location = new Point(205, 68);
+            removePairButton.Location = new Point(235, 68);
             removePairButton.Name = "removePairButton";
-            removePairButton.Size = new Size(185, 30);
+            removePairButton.Size = new Size(215, 30);
             removePairButton.TabIndex = 3;
             removePairButton.Text = "Remove Pair";
             removePairButton.UseVisualStyleBackColor = true;
@@ -492,7 +486,7 @@ namespace Field_Time
             pairsListBox.IntegralHeight = false;
             pairsListBox.Location = new Point(10, 106);
             pairsListBox.Name = "pairsListBox";
-            pairsListBox.Size = new Size(380, 80);
+            pairsListBox.Size = new Size(440, 80);
             pairsListBox.TabIndex = 4;
             // 
             // selectedFieldsLabel
@@ -508,7 +502,7 @@ namespace Field_Time
             selectedFieldsListBox.IntegralHeight = false;
             selectedFieldsListBox.Location = new Point(10, 220);
             selectedFieldsListBox.Name = "selectedFieldsListBox";
-            selectedFieldsListBox.Size = new Size(380, 100);
+            selectedFieldsListBox.Size = new Size(440, 100);
             selectedFieldsListBox.TabIndex = 5;
             // 
             // fieldLabel
@@ -524,14 +518,14 @@ namespace Field_Time
             fieldComboBox.DropDownStyle = ComboBoxStyle.DropDownList;
             fieldComboBox.Location = new Point(10, 354);
             fieldComboBox.Name = "fieldComboBox";
-            fieldComboBox.Size = new Size(380, 24);
+            fieldComboBox.Size = new Size(440, 24);
             fieldComboBox.TabIndex = 6;
             // 
             // rowAngleButton
             // 
             rowAngleButton.Location = new Point(10, 387);
             rowAngleButton.Name = "rowAngleButton";
-            rowAngleButton.Size = new Size(120, 30);
+            rowAngleButton.Size = new Size(140, 30);
             rowAngleButton.TabIndex = 7;
             rowAngleButton.Text = "Row Angle";
             rowAngleButton.UseVisualStyleBackColor = true;
@@ -539,9 +533,9 @@ namespace Field_Time
             // 
             // headlandsButton
             // 
-            headlandsButton.Location = new Point(135, 387);
+            headlandsButton.Location = new Point(155, 387);
             headlandsButton.Name = "headlandsButton";
-            headlandsButton.Size = new Size(120, 30);
+            headlandsButton.Size = new Size(140, 30);
             headlandsButton.TabIndex = 8;
             headlandsButton.Text = "Headlands";
             headlandsButton.UseVisualStyleBackColor = true;
@@ -549,9 +543,9 @@ namespace Field_Time
             // 
             // clearHeadlandsButton
             // 
-            clearHeadlandsButton.Location = new Point(260, 387);
+            clearHeadlandsButton.Location = new Point(300, 387);
             clearHeadlandsButton.Name = "clearHeadlandsButton";
-            clearHeadlandsButton.Size = new Size(130, 30);
+            clearHeadlandsButton.Size = new Size(150, 30);
             clearHeadlandsButton.TabIndex = 9;
             clearHeadlandsButton.Text = "Clear Headlands";
             clearHeadlandsButton.UseVisualStyleBackColor = true;
@@ -570,7 +564,7 @@ namespace Field_Time
             startDateTimePicker.Format = DateTimePickerFormat.Custom;
             startDateTimePicker.Location = new Point(150, 429);
             startDateTimePicker.Name = "startDateTimePicker";
-            startDateTimePicker.Size = new Size(240, 24);
+            startDateTimePicker.Size = new Size(300, 24);
             startDateTimePicker.TabIndex = 10;
             // 
             // workDayHoursLabel
@@ -595,7 +589,7 @@ namespace Field_Time
             // 
             estimateButton.Location = new Point(10, 498);
             estimateButton.Name = "estimateButton";
-            estimateButton.Size = new Size(380, 30);
+            estimateButton.Size = new Size(440, 30);
             estimateButton.TabIndex = 12;
             estimateButton.Text = "Estimate";
             estimateButton.UseVisualStyleBackColor = true;
@@ -610,7 +604,7 @@ namespace Field_Time
             estimateTextBox.Name = "estimateTextBox";
             estimateTextBox.ReadOnly = true;
             estimateTextBox.ScrollBars = ScrollBars.Both;
-            estimateTextBox.Size = new Size(380, 290);
+            estimateTextBox.Size = new Size(440, 290);
             estimateTextBox.TabIndex = 13;
             estimateTextBox.WordWrap = false;
             // 

@@ -153,11 +153,22 @@ namespace Field_Time.Tests
             SaveData();
             using (var form = Open())
             {
+                TestApp.ClickMenu(form, "operatorsMenuItem");
+                var operatorForm = TestApp.OpenForm<OperatorManagementForm>();
+                var grid = TestApp.Find<DataGridView>(operatorForm, "dataGridView");
+                Assert.True(TestApp.EditCell(grid, TestApp.AddRow(grid), "Name", "Bob"));
+                TestApp.ClickButton(operatorForm, "saveButton");
+                var operators = TestApp.Find<ComboBox>(form, "operatorComboBox");
+                Assert.Equal(new[] { "Alice", "Bob" }, operators.Items.Cast<Operator>().Select(o => o.Name));
+
+                operators.SelectedIndex = 1;
+                TestApp.Find<ComboBox>(form, "implementComboBox").SelectedIndex = 0;
                 TestApp.ClickButton(form, "addPairButton");
+                operators.SelectedIndex = 0;
                 TestApp.Find<ComboBox>(form, "implementComboBox").SelectedIndex = 1;
                 TestApp.ClickButton(form, "addPairButton");
                 var pairs = TestApp.Find<ListBox>(form, "pairsListBox");
-                Assert.Equal(new[] { "Alice - Boom", "Alice - Seeder" }, pairs.Items.Cast<string>());
+                Assert.Equal(new[] { "Bob - Boom", "Alice - Seeder" }, pairs.Items.Cast<string>());
 
                 pairs.SelectedIndex = 0;
                 TestApp.ClickButton(form, "removePairButton");
