@@ -245,7 +245,7 @@ namespace Field_Time.Tests
         }
 
         [Fact]
-        public void AnEstimateWithoutAPairShowsTheEmptyResult()
+        public void AnEstimateWithoutAPairOrFieldShowsTheCodesOwnResult()
         {
             TestApp.Reset();
             SaveData(TestApp.Square("North"));
@@ -254,6 +254,11 @@ namespace Field_Time.Tests
                 ClickField(form, "North");
                 TestApp.ClickButton(form, "estimateButton");
                 Assert.Equal("", TestApp.Find<TextBox>(form, "estimateTextBox").Text);
+
+                ClickField(form, "North");
+                TestApp.ClickButton(form, "addPairButton");
+                TestApp.ClickButton(form, "estimateButton");
+                Assert.StartsWith("Acres Worked: 0.0", TestApp.Find<TextBox>(form, "estimateTextBox").Text.Trim());
             }
         }
 
