@@ -57,6 +57,8 @@ namespace Field_Time
             operatorComboBox.DataSource = operatorsSettingsBindingList;
             operatorComboBox.DisplayMember = "Name";
             operatorComboBox.SelectedIndexChanged += OperatorComboBox_SelectedIndexChanged;
+            // A closed form must stop following dataManager.Operators.
+            FormClosed += (sender, e) => operatorComboBox.DataSource = null;
             operatorComboBox.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
 
             dataGridView.Top = operatorLabel.Bottom + 10;

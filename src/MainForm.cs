@@ -197,10 +197,12 @@ namespace Field_Time
         private void fieldsMenuItem_Click(object sender, EventArgs e)
         {
             var form = new FieldManagementForm(dataManager, webView);
-            // The form has already told the map about deleted fields.
+            var selectedNames = timeManager.Fields.ToDictionary(f => f, f => f.Name);
+            // The form has already told the map about deleted and renamed fields.
             form.FormClosed += (s, args) =>
             {
-                foreach (Field field in timeManager.Fields.Where(f => !dataManager.Fields.Contains(f)).ToList())
+                foreach (Field field in timeManager.Fields.Where(f => !dataManager.Fields.Contains(f) ||
+                    (selectedNames.TryGetValue(f, out string name) && name != f.Name)).ToList())
                 {
                     timeManager.RemoveField(field, webView, false);
                 }

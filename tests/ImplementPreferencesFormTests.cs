@@ -101,5 +101,26 @@ namespace Field_Time.Tests
                 Assert.False(operators.IsDisposed);
             }
         }
+
+        [Fact]
+        public void AClosedPreferencesFormNoLongerFollowsTheOperators()
+        {
+            TestApp.Reset();
+            MainFormTests.SaveData();
+            using (var answers = new ModalAnswers(DialogResult.No, DialogResult.Yes))
+            using (var form = MainFormTests.Open())
+            {
+                DataManager dataManager = MainFormTests.Data(form);
+                dataManager.Operators.Add(new Operator { Name = "Bob" });
+                TestApp.ClickMenu(form, "implementPreferencesMenuItem");
+                TestApp.OpenForm<ImplementPreferencesForm>().Close();
+
+                TestApp.ClickMenu(form, "operatorsMenuItem");
+                TestApp.ClickCell(TestApp.Find<DataGridView>(TestApp.OpenForm<OperatorManagementForm>(), "dataGridView"), 0, "DeleteButton");
+                Assert.Equal(new[] { "Bob" }, dataManager.Operators.Select(o => o.Name));
+                Assert.Equal(new[] { "Bob" }, TestApp.Find<ComboBox>(form, "operatorComboBox").Items.Cast<Operator>().Select(o => o.Name));
+                Assert.Equal(new[] { "Save Changes", "Confirm Deletion" }, answers.Captions);
+            }
+        }
     }
 }

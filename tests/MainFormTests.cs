@@ -107,6 +107,26 @@ namespace Field_Time.Tests
         }
 
         [Fact]
+        public void FieldsRenamedInTheFieldsFormLeaveTheSelection()
+        {
+            TestApp.Reset();
+            SaveData(TestApp.Square("North"), TestApp.Square("South", 40.99));
+            using (var form = Open())
+            {
+                ClickField(form, "North");
+                ClickField(form, "South");
+
+                TestApp.ClickMenu(form, "fieldsMenuItem");
+                var fieldsForm = TestApp.OpenForm<FieldManagementForm>();
+                Assert.True(TestApp.EditCell(TestApp.Find<DataGridView>(fieldsForm, "dataGridView"), 1, "Name", "Southwest"));
+                TestApp.ClickButton(fieldsForm, "saveButton");
+
+                Assert.Equal(new[] { "North" }, Names(TestApp.Find<ListBox>(form, "selectedFieldsListBox")));
+                Assert.Equal(new[] { "North" }, Estimate(form).Fields.Select(f => f.Name));
+            }
+        }
+
+        [Fact]
         public void OpensTheManagementFormsOnTheSelectedPair()
         {
             TestApp.Reset();

@@ -61,5 +61,30 @@ namespace Field_Time.Tests
             }
             Assert.False(File.Exists(Path.Combine(TestApp.DataFolder, "OperatorData.json")));
         }
+
+        [Fact]
+        public void DeletingTheLastRowOrPassingTheBlankRowAddsNoOperator()
+        {
+            TestApp.Reset();
+            var dataManager = new DataManager();
+            dataManager.Operators.Add(new Operator { Name = "Alice" });
+            dataManager.Operators.Add(new Operator { Name = "Bob" });
+            var form = new OperatorManagementForm(dataManager);
+            form.Show();
+            var grid = Grid(form);
+            using (new ModalAnswers(DialogResult.Yes))
+            {
+                grid.CurrentCell = grid.Rows[1].Cells["DeleteButton"];
+                TestApp.ClickCell(grid, 1, "DeleteButton");
+                Application.DoEvents();
+                Assert.Equal(new[] { "Alice" }, dataManager.Operators.Select(o => o.Name));
+
+                grid.CurrentCell = grid.Rows[0].Cells["Name"];
+                grid.CurrentCell = grid.Rows[1].Cells["Name"];
+                Application.DoEvents();
+                Assert.Equal(new[] { "Alice" }, dataManager.Operators.Select(o => o.Name));
+            }
+            form.Dispose();
+        }
     }
 }
