@@ -79,40 +79,44 @@ namespace Field_Time
 
             // Mono's bound grid adds the blank row's item twice (once on entering the row, again
             // after its own CancelNew) and can then fail, so on Mono the item is added here first.
-            dataGridView.CurrentCellChanged += (sender, e) =>
+            if (Type.GetType("Mono.Runtime") != null)
             {
-                if (Type.GetType("Mono.Runtime") == null)
-                {
-                    return;
-                }
-                if (dataGridView.DataSource is IBindingList list && dataGridView.Rows.Count == list.Count + 1 &&
-                    dataGridView.CurrentCellAddress.Y == list.Count)
-                {
-                    int column = dataGridView.CurrentCellAddress.X;
-                    bool clicked = MouseButtons != MouseButtons.None;
-                    dataGridView.AllowUserToAddRows = false;
-                    object item = list.AddNew();
-                    dataGridView.AllowUserToAddRows = true;
-                    // A click edits the new row; Enter, Down or Tab only passed by it.
-                    BeginInvoke((Action)(() =>
-                    {
-                        if (clicked)
-                        {
-                            dataGridView.CurrentCell = dataGridView.Rows[list.IndexOf(item)].Cells[column];
-                            dataGridView.BeginEdit(true);
-                        }
-                        else
-                        {
-                            list.Remove(item);
-                        }
-                    }));
-                }
-            };
+                dataGridView.CurrentCellChanged += MonoGrid_CurrentCellChanged;
+            }
 
             dataGridView.CellClick += DataGridView_CellClick;
             dataGridView.AutoResizeColumns(DataGridViewAutoSizeColumnsMode.AllCells);
             dataGridView.DataError += DataGridView_DataError;
             dataGridView.Refresh();
+        }
+
+        /// <summary>
+        /// On Mono, takes the blank row's item into the bound list before the grid's own add runs.
+        /// </summary>
+        private void MonoGrid_CurrentCellChanged(object sender, EventArgs e)
+        {
+            if (dataGridView.DataSource is IBindingList list && dataGridView.Rows.Count == list.Count + 1 &&
+                dataGridView.CurrentCellAddress.Y == list.Count)
+            {
+                int column = dataGridView.CurrentCellAddress.X;
+                bool clicked = MouseButtons != MouseButtons.None;
+                dataGridView.AllowUserToAddRows = false;
+                object item = list.AddNew();
+                dataGridView.AllowUserToAddRows = true;
+                // A click edits the new row; Enter, Down or Tab only passed by it.
+                BeginInvoke((Action)(() =>
+                {
+                    if (clicked)
+                    {
+                        dataGridView.CurrentCell = dataGridView.Rows[list.IndexOf(item)].Cells[column];
+                        dataGridView.BeginEdit(true);
+                    }
+                    else
+                    {
+                        list.Remove(item);
+                    }
+                }));
+            }
         }
 
         /// <summary>
