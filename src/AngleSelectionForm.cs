@@ -14,7 +14,7 @@ namespace Field_Time
         {
             string json = "{" +
                 "\"eventType\":\"drawFieldRowAngle\", " +
-                $"\"id\":\"{fieldName}\"" +
+                $"\"id\":{Newtonsoft.Json.JsonConvert.ToString(fieldName)}" +
                 "}";
 
             // The page receives this as a plain string, not a JSON object.

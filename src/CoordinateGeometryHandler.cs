@@ -18,7 +18,7 @@ namespace Field_Time
         const double MetersToMiles = 0.000621371;  // 1 meter = 0.000621371 miles
 
         // Converts a Field object into a NetTopologySuite Polygon
-        private static Polygon ConvertToPolygon(Field field)
+        private static Geometry ConvertToPolygon(Field field)
         {
             var coordinates = new List<Coordinate>();
             foreach (var coord in field.FieldBoundary)
@@ -27,12 +27,11 @@ namespace Field_Time
             }
             ClosePolygon(coordinates); // Ensure the polygon is closed
 
-            var polygon = new Polygon(new LinearRing(coordinates.ToArray()));
+            Geometry polygon = new Polygon(new LinearRing(coordinates.ToArray()));
             // Buffer(0) is applied to repair self-intersections, so area and intersection work on
-            // a valid shape. Its result may not be a single Polygon, in which case the cast
-            // throws.
+            // a valid shape. Its result may be a multi-polygon.
             if (!polygon.IsValid)
-                polygon = (Polygon)polygon.Buffer(0); // Fix invalid geometry
+                polygon = polygon.Buffer(0); // Fix invalid geometry
             return polygon;
 
         }
@@ -346,10 +345,8 @@ namespace Field_Time
                 // Reconstruct polygon using combined coordinates
                 Polygon combinedPolygon = geometryFactory.CreatePolygon(geometryFactory.CreateLinearRing(combinedCoordinates.ToArray()));
 
-                // Try shrinking again (Recursive call with modified spacing)
-                double newSpacing = spacingFeet / 2;
-
-                return GenerateInteriorPolygon(boundary, newSpacing, recursionDepth: recursionDepth + 1);
+                // The parts' rings, one after another, lie at the full spacing from the edge.
+                return combinedPolygon.Coordinates.ToList();
             }
 
             Polygon shrunkValidPolygon = shrunkPolygon as Polygon;
@@ -543,8 +540,11 @@ namespace Field_Time
                 newPolygonBoundary = GenerateInteriorPolygon(field.FieldBoundary, 0);
             }
 
-            // Create a new polygon
-            Polygon polygon = new Polygon(new LinearRing(newPolygonBoundary.ToArray()));
+            // Create a new polygon. A wrap that split into parts joins their rings in one ring,
+            // which Buffer(0) turns back into the parts.
+            Geometry polygon = new Polygon(new LinearRing(newPolygonBoundary.ToArray()));
+            if (!polygon.IsValid)
+                polygon = polygon.Buffer(0);
             // Headland and non-headland boundary passes are always offset from the original field
             // boundary, not from the wrapped polygon.
             var headlandLines = CreateFieldBoundaryPasses(true, field, spacingFeet, numberOfHeadlandPasses);

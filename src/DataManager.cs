@@ -236,8 +236,9 @@ namespace Field_Time
                             if (geometry == null)
                                 continue;
 
-                            if (fieldNameColumn >= 0 && !shpReader.IsDBNull(fieldNameColumn))
-                                importedGroupName = shpReader.GetString(fieldNameColumn);
+                            // Reader ordinal 0 is the geometry, so header field i is ordinal i + 1.
+                            if (fieldNameColumn >= 0 && !shpReader.IsDBNull(fieldNameColumn + 1))
+                                importedGroupName = shpReader.GetString(fieldNameColumn + 1);
 
                             if (geometry is Polygon polygon)
                             {
@@ -273,6 +274,7 @@ namespace Field_Time
                 }
 
                 bool anyImportedFromFile = false;
+                var importedFromFile = new List<Field>();
                 for (int i = 0; i < extractedPolygons.Count; i++)
                 {
                     // Polygons after the first get an index suffix, e.g. "North", "North_1",
@@ -303,6 +305,7 @@ namespace Field_Time
                     var newField = new Field { Name = baseName };
                     newField.SetFieldBoundary(extractedPolygons[i]);
                     Fields.Add(newField);
+                    importedFromFile.Add(newField);
                     importedCount++;
                     anyImportedFromFile = true;
 
@@ -322,10 +325,8 @@ namespace Field_Time
                             FieldGroups.Add(fieldGroup);
                         }
 
-                        // Prefix matching can also pull in existing fields whose names merely
-                        // start with the file name, e.g. "North" also matches "Northwest".
-                        var fieldsToGroup = Fields
-                            .Where(f => f.Name.StartsWith(importedGroupName, StringComparison.OrdinalIgnoreCase))
+                        // Only the fields imported from this file join its group.
+                        var fieldsToGroup = importedFromFile
                             .Where(f => !fieldGroup.Fields.Contains(f));
 
                         foreach (var field in fieldsToGroup)
@@ -350,10 +351,8 @@ namespace Field_Time
 
             if (skippedMissingComponents > 0)
                 message += $"\nSkipped {skippedMissingComponents} file(s) due to missing .shp/.shx/.dbf components.";
-            // The message reports only whole-file skips, so it can read "Skipped 0 file(s)" when
-            // individual polygons overlapped.
             if ((skippedAllOverlap + skippedOverlap) > 0)
-                message += $"\nSkipped {skippedAllOverlap} file(s) because all polygons overlap existing fields.";
+                message += $"\nSkipped {skippedOverlap} polygon(s) that overlap existing fields, and {skippedAllOverlap} file(s) because all polygons overlap existing fields.";
             if (failedRead > 0)
                 message += $"\nFailed to read {failedRead} file(s).";
 

@@ -134,10 +134,10 @@ namespace Field_Time
                             if (dataManager.GroupDuplicateField(currentField, importedField, webView, true))
                             {
                                 // Deselect field on map and remove it, then update polygon label
-                                string deselectMessageJson = $"{{\"eventType\":\"fieldDeselected\", \"id\":\"{oldName}\"}}";
+                                string deselectMessageJson = $"{{\"eventType\":\"fieldDeselected\", \"id\":{Newtonsoft.Json.JsonConvert.ToString(oldName)}}}";
                                 webView.CoreWebView2.PostWebMessageAsString(deselectMessageJson);
                                 
-                                string renameMessageJson = $"{{\"eventType\":\"polygonIdUpdated\", \"oldId\":\"{oldName}\", \"newId\":\"{importedField.Name}\"}}";
+                                string renameMessageJson = $"{{\"eventType\":\"polygonIdUpdated\", \"oldId\":{Newtonsoft.Json.JsonConvert.ToString(oldName)}, \"newId\":{Newtonsoft.Json.JsonConvert.ToString(importedField.Name)}}}";
                                 webView.CoreWebView2.PostWebMessageAsString(renameMessageJson);
                             }
 
@@ -157,11 +157,11 @@ namespace Field_Time
 
                     // Sent during validation, before the new name is committed. This edit is not
                     // cancelled, so the grid then commits it.
-                    string deselectMessage = $"{{\"eventType\":\"fieldDeselected\", \"id\":\"{oldName}\"}}";
+                    string deselectMessage = $"{{\"eventType\":\"fieldDeselected\", \"id\":{Newtonsoft.Json.JsonConvert.ToString(oldName)}}}";
                     webView.CoreWebView2.PostWebMessageAsString(deselectMessage);
 
                     // Update polygon label, no full trigger to avoid recalculating full grid.
-                    string messageJson = $"{{\"eventType\":\"polygonIdUpdated\", \"oldId\":\"{oldName}\", \"newId\":\"{newName}\"}}";
+                    string messageJson = $"{{\"eventType\":\"polygonIdUpdated\", \"oldId\":{Newtonsoft.Json.JsonConvert.ToString(oldName)}, \"newId\":{Newtonsoft.Json.JsonConvert.ToString(newName)}}}";
                     // The deselect is posted first, while the map still knows the polygon by its
                     // old id.
                     webView.CoreWebView2.PostWebMessageAsString(messageJson);
@@ -193,11 +193,11 @@ namespace Field_Time
                             string fieldName = field.Name;
                             bindingList.Remove(field);
 
-                            string messageJson = "{\"eventType\":\"fieldDeselected\", \"id\":\"" + fieldName + "\"}";
+                            string messageJson = "{\"eventType\":\"fieldDeselected\", \"id\":" + Newtonsoft.Json.JsonConvert.ToString(fieldName) + "}";
 
                             webView.CoreWebView2.PostWebMessageAsString(messageJson);
 
-                            string deleteMessageJson = "{\"eventType\":\"polygonIdDeleted\", \"id\":\"" + fieldName + "\"}";
+                            string deleteMessageJson = "{\"eventType\":\"polygonIdDeleted\", \"id\":" + Newtonsoft.Json.JsonConvert.ToString(fieldName) + "}";
                             
                             // The deselect is sent before the delete, so the map does not keep a
                             // selection on a polygon that no longer exists.

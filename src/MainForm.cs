@@ -274,7 +274,7 @@ namespace Field_Time
             {
                 string json = "{" +
                     "\"eventType\":\"editHeadlands\", " +
-                    $"\"id\":\"{field.Name}\"" +
+                    $"\"id\":{JsonConvert.ToString(field.Name)}" +
                     "}";
                 webView.CoreWebView2.PostWebMessageAsString(json);
                 new MapSelectionForm(webView, field.Name, "Click the field's boundary segments on the map to mark or unmark them as headlands. " +

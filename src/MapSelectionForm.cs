@@ -42,7 +42,7 @@ namespace Field_Time
         {
             string json = "{" +
                 "\"eventType\":\"finishSelection\", " +
-                $"\"id\":\"{fieldName}\"" +
+                $"\"id\":{Newtonsoft.Json.JsonConvert.ToString(fieldName)}" +
                 "}";
             webView.CoreWebView2.PostWebMessageAsString(json);
         }

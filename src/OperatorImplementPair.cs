@@ -11,7 +11,7 @@ namespace Field_Time
         public double WorkRateAcresPerHour { get; set; }
         public double BreakIntervalHour { get; set; }
         public double BreakDurationHour { get; set; }
-        public double NextBreakStartHour { get; set; }
+        public double NextBreakStartHour { get; set; } = double.MaxValue;
         public double AcresCompleted { get; private set; }
 
         public OperatorImplementPair(Operator op, Implement imp)

@@ -101,7 +101,7 @@ namespace Field_Time
                 // Add field boundary to the webview
                 string json = "{" +
                     "\"eventType\":\"fieldSelected\", " +
-                    $"\"id\":\"{field.Name}\"" +
+                    $"\"id\":{Newtonsoft.Json.JsonConvert.ToString(field.Name)}" +
                     "}";
 
                 webView.CoreWebView2.PostWebMessageAsString(json);
@@ -121,7 +121,7 @@ namespace Field_Time
                 // Remove field boundary from the webview
                 string json = "{" +
                     "\"eventType\":\"fieldDeselected\", " +
-                    $"\"id\":\"{field.Name}\"" +
+                    $"\"id\":{Newtonsoft.Json.JsonConvert.ToString(field.Name)}" +
                     "}";
 
                 webView.CoreWebView2.PostWebMessageAsString(json);
@@ -289,12 +289,14 @@ namespace Field_Time
                     double initialTimeHour = turnAroundTime_Hours;
                     // Each step works at the combined rate of pairs not on break, either until the
                     // next break event or until the field is done. With everyone on break the rate
-                    // is zero, and the clock just jumps to the next event. With no pairs nothing can
-                    // work the field, so the summary's failure on the empty pair list ends it.
-                    while (acresCompleted < field.Acres && OperatorImplementPairs.Count > 0)
+                    // is zero, and the clock just jumps to the next event.
+                    while (acresCompleted < field.Acres)
                     {
                         double nextEventTimeHours = eventQueue.Count > 0 ? eventQueue.Peek().TimeHour : double.MaxValue;
                         double totalWorkRateForAllocatedWorkers_AcresPerHour = activeWorkers.Sum(w => w.WorkRateAcresPerHour);
+                        // With no pair at work and no event to come, the field is never finished.
+                        if (totalWorkRateForAllocatedWorkers_AcresPerHour == 0 && nextEventTimeHours == double.MaxValue)
+                            throw new InvalidOperationException("No operator-implement pair can work the field.");
                         double currentTime_Hours = nextEventTimeHours - turnAroundTime_Hours;
                         double workableAcresFromThisEvent = totalWorkRateForAllocatedWorkers_AcresPerHour * currentTime_Hours;
                         if (acresCompleted + workableAcresFromThisEvent >= field.Acres)
@@ -414,8 +416,8 @@ namespace Field_Time
             }
             catch (Exception)
             {
-                // Any failure, including an empty pair list indexed in the summary, produces empty
-                // output.
+                // Any failure, including no pair able to work a field or an empty pair list indexed
+                // in the summary, produces empty output.
                 stringBuilder = new StringBuilder();
             }
             return stringBuilder.ToString();

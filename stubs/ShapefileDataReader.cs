@@ -1,6 +1,7 @@
 // Stand-in for ShapefileDataReader of NetTopologySuite.IO.ShapeFile, which NuGet does not serve
 // here. It holds only the members DataManager.ImportFieldsFromShapeFile calls and hands the
-// reading on to NetTopologySuite.IO.Esri.Shapefile. Field indexes are those of the dBASE header.
+// reading on to NetTopologySuite.IO.Esri.Shapefile. Ordinal 0 is the record's geometry and the
+// dBASE header's field i is ordinal i + 1.
 using NetTopologySuite.Geometries;
 using NetTopologySuite.IO.Esri.Dbf.Fields;
 using NetTopologySuite.IO.Esri.Shapefiles.Readers;
@@ -26,9 +27,9 @@ namespace NetTopologySuite.IO
 
         public bool Read() => reader.Read();
 
-        public bool IsDBNull(int i) => reader.Fields[i].IsNull;
+        public bool IsDBNull(int i) => i == 0 ? Geometry == null : reader.Fields[i - 1].IsNull;
 
-        public string GetString(int i) => reader.Fields[i].Value?.ToString();
+        public string GetString(int i) => i == 0 ? Geometry.AsText() : reader.Fields[i - 1].Value?.ToString();
 
         public void Dispose() => reader.Dispose();
     }

@@ -150,6 +150,12 @@ namespace Field_Time.Tests
         public void ImportsTheChosenShapefilesAndShowsTheNewFields()
         {
             TestApp.Reset();
+            // A saved field whose boundary passes twice through one corner, and one whose name
+            // starts with a file's name.
+            var eight = new Field { Name = "Eight" };
+            eight.SetFieldBoundary(new[] { new[] { 42, -93.0 }, new[] { 42, -92.99 }, new[] { 42.01, -92.99 }, new[] { 42.01, -92.98 },
+                new[] { 42.02, -92.98 }, new[] { 42.02, -92.99 }, new[] { 42.01, -92.99 }, new[] { 42.01, -93 } }.Select(p => p.ToList()).ToList());
+            SaveData(eight, TestApp.Square("Farmstead", 43));
             string folder = Path.Combine(TestApp.AppData, "shapes");
             Directory.CreateDirectory(folder);
             WriteShapefile(Path.Combine(folder, "north.shp"), "North", Square(41, -93));
@@ -160,9 +166,10 @@ namespace Field_Time.Tests
                 TestApp.ClickMenu(form, "importShapefilesMenuItem");
 
                 Assert.Equal(new[] { "Import Shapefiles", "Import Summary" }, answers.Captions);
-                Assert.Equal(new[] { "North", "Farm", "Farm_1" }, Data(form).Fields.Select(f => f.Name));
+                Assert.Equal(new[] { "Eight", "Farmstead", "North", "Farm", "Farm_1" }, Data(form).Fields.Select(f => f.Name));
                 Assert.Equal("Farm", Data(form).FieldGroups.Single().GroupName);
-                Assert.Equal(3, TestApp.Posted(Map(form)).Count(m => m.Contains("\"eventType\":\"addField\"")));
+                Assert.Equal(new[] { "Farm", "Farm_1" }, Data(form).FieldGroups.Single().Fields.Select(f => f.Name));
+                Assert.Equal(5, TestApp.Posted(Map(form)).Count(m => m.Contains("\"eventType\":\"addField\"")));
             }
         }
 
@@ -272,13 +279,54 @@ namespace Field_Time.Tests
             using (var form = Open())
             {
                 ClickField(form, "North");
-                TestApp.ClickButton(form, "estimateButton");
-                Assert.Equal("", TestApp.Find<TextBox>(form, "estimateTextBox").Text);
+                Assert.Equal("", EstimateWithin10Seconds(form));
 
                 ClickField(form, "North");
                 TestApp.ClickButton(form, "addPairButton");
                 TestApp.ClickButton(form, "estimateButton");
                 Assert.StartsWith("Acres Worked: 0.0", TestApp.Find<TextBox>(form, "estimateTextBox").Text.Trim());
+
+                // A pair with no target speed works nothing: alone it can't finish the field, beside
+                // another pair the other one does.
+                ClickField(form, "North");
+                Estimate(form).OperatorImplementPairs.Single().Operator.ImplementSettings.Values.Single().TargetSpeed = 0;
+                Assert.Equal("", EstimateWithin10Seconds(form));
+                TestApp.Find<ComboBox>(form, "implementComboBox").SelectedIndex = 1;
+                TestApp.ClickButton(form, "addPairButton");
+                Estimate(form).InitializeImplementSettings();
+                Assert.Contains("Completion Time:", EstimateWithin10Seconds(form));
+            }
+        }
+
+        private static string EstimateWithin10Seconds(MainForm form)
+        {
+            Task<string> estimate = Task.Run(() => Estimate(form).EstimateCompletionTimeHours(DateTime.Today, 10));
+            Assert.True(estimate.Wait(TimeSpan.FromSeconds(10)));
+            return estimate.Result;
+        }
+
+        [Fact]
+        public void ASprayerWrapsEachPartOfAFieldThatNarrowsAtHalfItsWidthFromTheEdge()
+        {
+            TestApp.Reset();
+            // Two squares joined by a strip about 60 feet wide, narrower than the 100-foot boom.
+            var field = new Field { Name = "Dumbbell" };
+            Assert.True(field.SetFieldBoundary(new[] { new[] { 41, -93.0 }, new[] { 41, -92.996 }, new[] { 41.0019, -92.996 }, new[] { 41.0019, -92.994 },
+                new[] { 41, -92.994 }, new[] { 41, -92.99 }, new[] { 41.004, -92.99 }, new[] { 41.004, -92.994 }, new[] { 41.00207, -92.994 },
+                new[] { 41.00207, -92.996 }, new[] { 41.004, -92.996 }, new[] { 41.004, -93 } }.Select(p => p.ToList()).ToList()));
+            SaveData(field);
+            using (var form = Open())
+            {
+                ClickField(form, "Dumbbell");
+                TestApp.ClickButton(form, "addPairButton");
+                TestApp.ClickButton(form, "estimateButton");
+
+                Assert.Contains("Completion Time:", TestApp.Find<TextBox>(form, "estimateTextBox").Text);
+                List<FieldCoordinate> wrap = Estimate(form).FieldLines.Values.Single().Where(l => l.StartingPoint.IsHeadlandCoordinate)
+                    .SelectMany(l => new[] { l.StartingPoint, l.EndingPoint }).ToList();
+                // Field lines measure a foot as 1 / 364000 of a degree.
+                Assert.Equal(-93 + 50 / 364000.0, wrap.Min(c => c.Longitude), 9);
+                Assert.Equal(-92.99 - 50 / 364000.0, wrap.Max(c => c.Longitude), 9);
             }
         }
 
