@@ -227,8 +227,8 @@ namespace Field_Time
             foreach (var coord in coordinates)
             {
                 // ProjNet takes (longitude, latitude), matching Coordinate X and Y.
-                double[] latlon = new double[] { coord.X, coord.Y };
-                double[] utmCoords = transformation.MathTransform.Transform(latlon);
+                double[] lonLat = new double[] { coord.X, coord.Y };
+                double[] utmCoords = transformation.MathTransform.Transform(lonLat);
                 transformedCoords.Add(new Coordinate(utmCoords[0], utmCoords[1]));
             }
 
@@ -411,7 +411,7 @@ namespace Field_Time
             var flipCheck = new Dictionary<int, int>(); // If 1 use else If -1 flip 
 
             // Small test offset used to determine which side of each segment lies inside the field
-            var spaceInInchesForPIL = 1.00f;
+            var sideTestOffsetFeet = 1.00f;
             for (int numberOfPass = 0; numberOfPass < numberOfPasses; ++numberOfPass)
             {
                 for (int coordinateIndex = 0; coordinateIndex < field.FieldBoundary.Count; coordinateIndex++)
@@ -436,7 +436,7 @@ namespace Field_Time
                         if (numberOfPass == 0)
                         {
                             // Figure out which side of the segment the offset is made on
-                            flipCheck[coordinateIndex] = FlipHeadlandOffset(spaceInInchesForPIL, startCoord, endCoord, polygon);
+                            flipCheck[coordinateIndex] = FlipHeadlandOffset(sideTestOffsetFeet, startCoord, endCoord, polygon);
                         }
 
                         // Segment endpoints
@@ -690,9 +690,9 @@ namespace Field_Time
             // is set to span from the nearest crossing to the farthest one.
             if (intersectionPoints.Count == 1)
             {
-                var coord00toPoint = Distance(coord[0], intersectionPoints[0]);
+                var coord0toPoint = Distance(coord[0], intersectionPoints[0]);
                 var coord1toPoint = Distance(coord[1], intersectionPoints[0]);
-                if (coord00toPoint < coord1toPoint)
+                if (coord0toPoint < coord1toPoint)
                 {
                     coord[0] = intersectionPoints[0];
                 }
@@ -754,9 +754,9 @@ namespace Field_Time
 
             // Longitude feet are scaled at minY. This only approximates the diagonal, so passes
             // are sized generously.
-            double converstionLong = feetPerDegreeLatitude * Math.Cos(minY * Math.PI / 180);  // Approximation error grows for long distances at slightly angled lines
+            double feetPerDegreeLongitude = feetPerDegreeLatitude * Math.Cos(minY * Math.PI / 180);  // Approximation error grows for long distances at slightly angled lines
             double distanceLat = height * feetPerDegreeLatitude;
-            double distanceLong = width * converstionLong;
+            double distanceLong = width * feetPerDegreeLongitude;
 
 
             // Calculate the diagonal length of the bounding box in feet
@@ -843,12 +843,12 @@ namespace Field_Time
             Coordinate offsetMidpoint1 = new Coordinate(midX1, midY1);
 
             // Convert to NetTopologySuite Point
-            Point jPoint = new Point(offsetMidpoint1);
+            Point testPoint = new Point(offsetMidpoint1);
 
             // The offset midpoint is tested against the polygon. Outside means the left side is
             // outside the field, so -1 flips the offset to the right. A point on the boundary
             // counts as outside, because Contains returns false there.
-            if (!polygon.Contains(jPoint))
+            if (!polygon.Contains(testPoint))
             {
                 return -1; // Flip so that the lines are placed within the polygon
             }

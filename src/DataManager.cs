@@ -146,7 +146,7 @@ namespace Field_Time
         /// </summary>
         public void RemoveFieldsFromFieldGroup(WebView2 webView)
         {
-            var fieldsNotList = FieldGroups
+            var removedFields = FieldGroups
                 .SelectMany(group => group.Fields)
                 .Where(field => !Fields.Contains(field))
                 .ToList();
@@ -154,7 +154,7 @@ namespace Field_Time
             // Iterates over a copy because groups can be removed from FieldGroups inside the loop.
             foreach (var group in FieldGroups.ToList())
             {
-                foreach (var field in fieldsNotList)
+                foreach (var field in removedFields)
                 {
                     if (group.Fields.Contains(field))
                     {
@@ -179,7 +179,7 @@ namespace Field_Time
         {
             int processedCount = 0;
             int importedCount = 0;
-            int polygonCount = 0;
+            int importedFileCount = 0;
             int skippedMissingComponents = 0;
             int skippedOverlap = 0;
             int failedRead = 0;
@@ -338,16 +338,15 @@ namespace Field_Time
                     }
                 }
 
-                // polygonCount here counts files with at least one imported polygon, not polygons.
                 if (anyImportedFromFile)
-                    polygonCount++;
+                    importedFileCount++;
                 else
                     skippedAllOverlap++;
             }
 
             string message =
                 $"Processed {processedCount} shapefile(s).\n" +
-                $"Imported {polygonCount} file(s) with {importedCount} polygon(s).";
+                $"Imported {importedFileCount} file(s) with {importedCount} polygon(s).";
 
             if (skippedMissingComponents > 0)
                 message += $"\nSkipped {skippedMissingComponents} file(s) due to missing .shp/.shx/.dbf components.";

@@ -97,7 +97,7 @@ namespace Field_Time {
             }
         }
 
-        public bool ToogleHeadlandLine(int index) {
+        public bool ToggleHeadlandLine(int index) {
             if (index >= 0 && index < FieldBoundary.Count) {
                 if (!FieldBoundary[index].IsHeadlandCoordinate) {
                     FieldBoundary[index].IsHeadlandCoordinate = true;

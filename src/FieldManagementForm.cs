@@ -118,26 +118,26 @@ namespace Field_Time
                     if (dataManager.Fields.Any(f => f.Name.Equals(newName, StringComparison.OrdinalIgnoreCase))) 
                     {
                         // Give option to group without retyping here
-                        var fr = MessageBox.Show("A field with this name already exists. What would you like to do?\n\n" +
+                        var groupChoice = MessageBox.Show("A field with this name already exists. What would you like to do?\n\n" +
                             "Yes: Group with the existing field\nNo: Enter a new, unique name", "Duplicate Field Name",
                             MessageBoxButtons.YesNo, MessageBoxIcon.Question);
 
-                        // currentField already holds the new name; importedField is the row being
+                        // existingField already holds the new name; renamedField is the row being
                         // renamed, found by its old name.
-                        var currentField = dataManager.GetFieldByName(newName);
-                        var importedField = dataManager.GetFieldByName(oldName);
+                        var existingField = dataManager.GetFieldByName(newName);
+                        var renamedField = dataManager.GetFieldByName(oldName);
                         
-                        if (fr == DialogResult.Yes)
+                        if (groupChoice == DialogResult.Yes)
                         {
                             // The map is updated only if grouping succeeds. The new label is taken
-                            // from importedField.Name after the merge, not from the typed text.
-                            if (dataManager.GroupDuplicateField(currentField, importedField, webView, true))
+                            // from renamedField.Name after the merge, not from the typed text.
+                            if (dataManager.GroupDuplicateField(existingField, renamedField, webView, true))
                             {
                                 // Deselect field on map and remove it, then update polygon label
                                 string deselectMessageJson = $"{{\"eventType\":\"fieldDeselected\", \"id\":{Newtonsoft.Json.JsonConvert.ToString(oldName)}}}";
                                 webView.CoreWebView2.PostWebMessageAsString(deselectMessageJson);
                                 
-                                string renameMessageJson = $"{{\"eventType\":\"polygonIdUpdated\", \"oldId\":{Newtonsoft.Json.JsonConvert.ToString(oldName)}, \"newId\":{Newtonsoft.Json.JsonConvert.ToString(importedField.Name)}}}";
+                                string renameMessageJson = $"{{\"eventType\":\"polygonIdUpdated\", \"oldId\":{Newtonsoft.Json.JsonConvert.ToString(oldName)}, \"newId\":{Newtonsoft.Json.JsonConvert.ToString(renamedField.Name)}}}";
                                 webView.CoreWebView2.PostWebMessageAsString(renameMessageJson);
                             }
 

@@ -43,7 +43,7 @@ namespace Field_Time
             FinishDataGridSetup();
 
             // LoadSettings is being called here instead of inside InitializeTabs because its possible for the _dataGridView to be null when the "SelectedIndex" property of TabControl is set inside InitializeTabs. Moved to this method for stability.
-            this.Load += (sender, extendedEvent) =>
+            this.Load += (sender, e) =>
             {
                 LoadSettings();
             };
@@ -224,9 +224,9 @@ namespace Field_Time
                 // that the grid list no longer holds is dropped from dataManager.Implements. This
                 // relies on both lists holding the same object references, which holds because the
                 // binding list was built from the DataManager's own items.
-                var bindingListCombineTypes = dataManager.Implements.Where(i => i is T && !bindingList.Contains((T)i)).ToList();
+                var removedImplements = dataManager.Implements.Where(i => i is T && !bindingList.Contains((T)i)).ToList();
 
-                foreach (var implement in bindingListCombineTypes)
+                foreach (var implement in removedImplements)
                 {
                     dataManager.Implements.Remove(implement);
                 }

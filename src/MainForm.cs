@@ -113,7 +113,7 @@ namespace Field_Time
                 case "headlandClicked":
                     if (field != null)
                     {
-                        field.ToogleHeadlandLine((int)message["index"]);
+                        field.ToggleHeadlandLine((int)message["index"]);
                         PostField(field);
                     }
                     break;

@@ -297,8 +297,8 @@ namespace Field_Time
                         // With no pair at work and no event to come, the field is never finished.
                         if (totalWorkRateForAllocatedWorkers_AcresPerHour == 0 && nextEventTimeHours == double.MaxValue)
                             throw new InvalidOperationException("No operator-implement pair can work the field.");
-                        double currentTime_Hours = nextEventTimeHours - turnAroundTime_Hours;
-                        double workableAcresFromThisEvent = totalWorkRateForAllocatedWorkers_AcresPerHour * currentTime_Hours;
+                        double timeToNextEvent_Hours = nextEventTimeHours - turnAroundTime_Hours;
+                        double workableAcresFromThisEvent = totalWorkRateForAllocatedWorkers_AcresPerHour * timeToNextEvent_Hours;
                         if (acresCompleted + workableAcresFromThisEvent >= field.Acres)
                         {
                             double acresRemaining = field.Acres - acresCompleted;
@@ -537,7 +537,7 @@ namespace Field_Time
         /// and at an angle below MinimumTurnAngle. Only headland passes update prevLine, so the
         /// first headland pass always turns.
         /// </summary>
-        private double CalculateTimeForFieldLines(Field field, Operator Operator, Implement Implement)
+        private double CalculateTimeForFieldLines(Field field, Operator op, Implement imp)
         {
             double timeToCompleteHours = 0;
             FieldLine? prevLine = null;
@@ -549,30 +549,30 @@ namespace Field_Time
                 if (line.StartingPoint.IsHeadlandCoordinate)
                 {
                     if (prevLine != null &&
-                        CoordinateGeometryHandler.ShortestDistanceBetweenSegments(prevLine, line) <= Implement.Width &&
-                        CoordinateGeometryHandler.CalculateAngleBetweenLines(prevLine, line) < Implement.MinimumTurnAngle)
+                        CoordinateGeometryHandler.ShortestDistanceBetweenSegments(prevLine, line) <= imp.Width &&
+                        CoordinateGeometryHandler.CalculateAngleBetweenLines(prevLine, line) < imp.MinimumTurnAngle)
                     {
                         needsTurnAroundTime = false;
                     }
                     prevLine = line;
                 }
                 if (needsTurnAroundTime)
-                    timeToCompleteHours += Operator.ImplementSettings[Implement].TurnAroundTimeSeconds / 3600;
-                timeToCompleteHours += lineDistance / Operator.ImplementSettings[Implement].TargetSpeed;
+                    timeToCompleteHours += op.ImplementSettings[imp].TurnAroundTimeSeconds / 3600;
+                timeToCompleteHours += lineDistance / op.ImplementSettings[imp].TargetSpeed;
             }
 
             return timeToCompleteHours;
         } // end of CalculateTimeForFieldLines()
 
-        private double CalculateTravelTime(Field previousField, Field field, Operator Operator, Implement Implement)
+        private double CalculateTravelTime(Field previousField, Field field, Operator op, Implement imp)
         {
             double timeToCompleteHours = 0;
             // Straight-line distance between the first boundary points of the two fields.
             double distanceToField = CoordinateGeometryHandler.CalculateDistanceBetweenCoordinatesInMiles(new FieldLine(previousField.FieldBoundary[0], field.FieldBoundary[0]));
             // Example: 4 miles × 1.25 = 5 miles, which at 20 mph is 0.25 hours.
-            timeToCompleteHours += distanceToField * 1.25 / Operator.ImplementSettings[Implement].RoadSpeed;
+            timeToCompleteHours += distanceToField * 1.25 / op.ImplementSettings[imp].RoadSpeed;
             // One fold and one unfold per move.
-            timeToCompleteHours += Operator.ImplementSettings[Implement].FoldUnfoldTimeSeconds * 2 / SECONDS_PER_HOUR;
+            timeToCompleteHours += op.ImplementSettings[imp].FoldUnfoldTimeSeconds * 2 / SECONDS_PER_HOUR;
             return timeToCompleteHours;
         }
 
