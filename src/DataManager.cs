@@ -431,7 +431,7 @@ namespace Field_Time
 
         public void SaveFields()
         {
-            string appFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "FieldTime");
+            string appFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), AppInfo.AppName);
             Directory.CreateDirectory(appFolder);
             string filePath = Path.Combine(appFolder, "FieldData.json");
             var fieldsList = Fields.ToList();
@@ -474,7 +474,7 @@ namespace Field_Time
 
         public void LoadOperators()
         {
-            string appFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "FieldTime");
+            string appFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), AppInfo.AppName);
             string operatorsFilePath = Path.Combine(appFolder, "OperatorData.json");
 
             if (File.Exists(operatorsFilePath))
@@ -555,7 +555,7 @@ namespace Field_Time
 
         public void SaveOperators()
         {
-            var appFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "FieldTime");
+            var appFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), AppInfo.AppName);
             Directory.CreateDirectory(appFolder);
             string operatorsFilePath = Path.Combine(appFolder, "OperatorData.json");
 
@@ -610,7 +610,7 @@ namespace Field_Time
 
         public void LoadImplements()
         {
-            var appFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "FieldTime");
+            var appFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), AppInfo.AppName);
             string implementsFilePath = Path.Combine(appFolder, "ImplementsData.json");
 
             if (File.Exists(implementsFilePath))
@@ -651,7 +651,7 @@ namespace Field_Time
 
         public void SaveImplements()
         {
-            var appFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "FieldTime");
+            var appFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), AppInfo.AppName);
             Directory.CreateDirectory(appFolder);
             string implementsFilePath = Path.Combine(appFolder, "ImplementsData.json");
 

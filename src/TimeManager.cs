@@ -14,7 +14,7 @@ namespace Field_Time
         /// <summary>
         /// Replaced by SetLabelWidth at the start of every estimate.
         /// </summary>
-        private int labelWidth = "Refill".Length + 3;
+        private int labelWidth = REFILL_STRING.Length + 3;
         private const int SECONDS_PER_MINUTE = 60;
         private const int MINUTES_PER_HOUR = 60;
         private const int SECONDS_PER_HOUR = SECONDS_PER_MINUTE * MINUTES_PER_HOUR;
@@ -320,8 +320,8 @@ namespace Field_Time
                                     double bushelsOverTank = acresRemaining * setting.ExpectedYieldAverageOfFields % ((Combine)worker.Implement).TankCapacityBushels;
                                     // Seconds to minutes, plus dump minutes: 60 s drive plus 200
                                     // bu at 200 bu/min gives 2 minutes, then /60 for hours.
-                                    double hourSpentDumping = setting.TimeToDriveToTruckSeconds / 60 + bushelsOverTank / combine.DumpRateBushelsPerMinute;
-                                    hourSpentDumping /= 60;
+                                    double hourSpentDumping = setting.TimeToDriveToTruckSeconds / SECONDS_PER_MINUTE + bushelsOverTank / combine.DumpRateBushelsPerMinute;
+                                    hourSpentDumping /= MINUTES_PER_HOUR;
                                     double percentIncreaseFromOperatorEfficiencyForDumping = (1 - worker.Operator.ImplementSettings[worker.Implement].EfficiencyFactor) / worker.Operator.ImplementSettings[worker.Implement].EfficiencyFactor;
                                     hourSpentDumping = hourSpentDumping * (1 + percentIncreaseFromOperatorEfficiencyForDumping);
                                     // Each combine's final dump is added in turn to the finish
@@ -557,7 +557,7 @@ namespace Field_Time
                     prevLine = line;
                 }
                 if (needsTurnAroundTime)
-                    timeToCompleteHours += op.ImplementSettings[imp].TurnAroundTimeSeconds / 3600;
+                    timeToCompleteHours += op.ImplementSettings[imp].TurnAroundTimeSeconds / SECONDS_PER_HOUR;
                 timeToCompleteHours += lineDistance / op.ImplementSettings[imp].TargetSpeed;
             }
 
