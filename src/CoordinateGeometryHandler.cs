@@ -187,7 +187,6 @@ namespace Field_Time
         // Convert latitude/longitude to meters in an XY coordinate plane using a simple projection...
         private static (double, double) LatLonToXY(double lat, double lon)
         {
-            double R = EarthRadiusMeters;
             // The fixed reference point makes distances accurate near 38N. The east-west scale
             // uses cos(38) everywhere, so error grows with distance from that latitude.
             double refLat = 38.0;  // Reference lat
@@ -196,8 +195,8 @@ namespace Field_Time
             double lat_rad = Math.PI * (lat - refLat) / 180.0;
             double lon_rad = Math.PI * (lon - refLon) / 180.0;
 
-            double meterslong = lon_rad * R * Math.Cos(Math.PI * refLat / 180.0);
-            double metersLat = lat_rad * R;
+            double meterslong = lon_rad * EarthRadiusMeters * Math.Cos(Math.PI * refLat / 180.0);
+            double metersLat = lat_rad * EarthRadiusMeters;
 
             return (meterslong, metersLat);
         }
@@ -310,7 +309,7 @@ namespace Field_Time
             double bufferDistanceInDegrees = -spacingFeet * degreesPerFoot;  // Multiply by a negative number to shrink the polygon
 
             // Apply inward buffering (negative value for shrinking)
-            Geometry shrunkPolygon = ((Polygon)polygon).Buffer(bufferDistanceInDegrees, new NetTopologySuite.Operation.Buffer.BufferParameters
+            Geometry shrunkPolygon = polygon.Buffer(bufferDistanceInDegrees, new BufferParameters
             {
                 JoinStyle = JoinStyle.Mitre, // Sharp corners
                 EndCapStyle = EndCapStyle.Flat // Keep ends square

@@ -211,7 +211,7 @@ namespace Field_Time
 
                 try
                 {
-                    using (var shpReader = new ShapefileDataReader(shp, NetTopologySuite.Geometries.GeometryFactory.Default))
+                    using (var shpReader = new ShapefileDataReader(shp, GeometryFactory.Default))
                     {
                         // Stays -1 when no known column exists, leaving the default name.
                         int fieldNameColumn = -1;
@@ -440,8 +440,7 @@ namespace Field_Time
             var sortedFieldsForJson = fieldsList.OrderBy(f => f.Name).ToList();
             string jsonString = JsonSerializer.Serialize(sortedFieldsForJson);
             File.WriteAllText(filePath, jsonString);
-            string currentMemoryState = Newtonsoft.Json.JsonConvert.SerializeObject(fieldsList);
-            lastSavedFieldsState = currentMemoryState;
+            lastSavedFieldsState = Newtonsoft.Json.JsonConvert.SerializeObject(fieldsList);
 
             string fgPath = Path.Combine(appFolder, "FieldGroups.json");
             var groupList = FieldGroups.ToList();
@@ -462,8 +461,7 @@ namespace Field_Time
             string fgJson = JsonSerializer.Serialize(groupsForJson);
             File.WriteAllText(fgPath, fgJson);
 
-            string fgCurrentMem = Newtonsoft.Json.JsonConvert.SerializeObject(groupList);
-            lastSavedFieldGroupsState = fgCurrentMem;
+            lastSavedFieldGroupsState = Newtonsoft.Json.JsonConvert.SerializeObject(groupList);
         }
 
         public void DeleteOperator(Operator op)
@@ -750,9 +748,7 @@ namespace Field_Time
 
         public TimeManager LoadScenario()
         {
-            TimeManager sc = new TimeManager();
-
-            return sc;
+            return new TimeManager();
         }
 
         /// <summary>

@@ -122,20 +122,20 @@ namespace Field_Time
             // Will set which tab is being displayed based on the implement passed in
             if (operatorImplementPair != null)
             {
-                // The pattern matches on the runtime type only, and the variables are unused. Any
-                // implement that is not one of these four kinds falls back to the first tab.
+                // The pattern matches on the runtime type only. Any implement that is not one of
+                // these four kinds falls back to the first tab.
                 switch (operatorImplementPair.Implement)
                 {
-                    case Combine combine:
+                    case Combine:
                         tabControl.SelectedTab = combinePreferences;
                         break;
-                    case Planter planter:
+                    case Planter:
                         tabControl.SelectedTab = planterPreferences;
                         break;
-                    case Sprayer sprayer:
+                    case Sprayer:
                         tabControl.SelectedTab = sprayerPreferences;
                         break;
-                    case Tillage tillage:
+                    case Tillage:
                         tabControl.SelectedTab = tillagePreferences;
                         break;
                     default:
@@ -290,7 +290,7 @@ namespace Field_Time
 
         private void OperatorComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
-            if (operatorComboBox.SelectedItem is Operator selectedOperator)
+            if (operatorComboBox.SelectedItem is Operator)
             {
                 LoadSettings();
             }

@@ -317,7 +317,7 @@ namespace Field_Time
                                     // The partial tank left at the end, computed from the field's
                                     // remaining acres. Example: 35 acres × 200 bu = 7000 bu, and
                                     // 7000 % 400 leaves 200 bu to dump.
-                                    double bushelsOverTank = acresRemaining * setting.ExpectedYieldAverageOfFields % ((Combine)worker.Implement).TankCapacityBushels;
+                                    double bushelsOverTank = acresRemaining * setting.ExpectedYieldAverageOfFields % combine.TankCapacityBushels;
                                     // Seconds to minutes, plus dump minutes: 60 s drive plus 200
                                     // bu at 200 bu/min gives 2 minutes, then /60 for hours.
                                     double hourSpentDumping = setting.TimeToDriveToTruckSeconds / SECONDS_PER_MINUTE + bushelsOverTank / combine.DumpRateBushelsPerMinute;
@@ -435,12 +435,11 @@ namespace Field_Time
             double breakDurationHour = 0;
             // Set up break schedule.
             workRateIncludingOperator_AcresPerHour = field.Acres / timeForField;
-            if (worker.Implement is Sprayer)
+            if (worker.Implement is Sprayer sprayer)
             {
-                Sprayer sprayer = (Sprayer)worker.Implement;
                 SprayerSettings settings = (SprayerSettings)worker.Operator.ImplementSettings[worker.Implement];
                 // work out how many acres can be sprayed before needing to top up the tank
-                double acresPerTank = (double)sprayer.TankCapacityGallons / settings.SprayerRateGallonsPerAcre;
+                double acresPerTank = sprayer.TankCapacityGallons / settings.SprayerRateGallonsPerAcre;
                 // calculate how many acres are remaining until the tank is refilled
                 double acresAfterTank = (sprayer.TankCapacityGallons - ((worker.AcresCompleted % acresPerTank) * settings.SprayerRateGallonsPerAcre)) / settings.SprayerRateGallonsPerAcre;
                 nextBreakStartHour = TimeToCompleteHours + acresAfterTank / workRateIncludingOperator_AcresPerHour;
@@ -452,7 +451,6 @@ namespace Field_Time
             }
             else if (worker.Implement is Planter)
             {
-                Planter planter = (Planter)worker.Implement;
                 PlanterSettings settings = (PlanterSettings)worker.Operator.ImplementSettings[worker.Implement];
                 // work out how many acres can be covered before needing to top up the planter
                 // calculate how many acres are remaining until the planter is refilled
@@ -462,9 +460,8 @@ namespace Field_Time
                 breakDurationHour = breakDurationHour * (1 + percentIncreaseFromOperatorEfficiency);
                 breakIntervalHour = settings.AcresPerFill / workRateIncludingOperator_AcresPerHour + breakDurationHour;
             }
-            else if (worker.Implement is Combine)
+            else if (worker.Implement is Combine combine)
             {
-                Combine combine = (Combine)worker.Implement;
                 CombineSettings settings = (CombineSettings)worker.Operator.ImplementSettings[worker.Implement];
                 double expectedYield = settings.ExpectedYieldAverageOfFields;
                 // Check if stopping to dump
